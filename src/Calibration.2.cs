@@ -5,7 +5,7 @@ namespace EC_CALI
     /// <summary>
     /// Per-sensor calibration state. The form keeps one instance each for pH, ORP, EC and DO.
     /// </summary>
-    public class Calibration
+    public partial class Calibration
     {
         public string sque;
         public string name;

@@ -4,7 +4,7 @@ namespace EC_CALI
     /// Calibration points are stored in fixed arrays, with up to three for pH and two for ORP;
     /// ph_num and orp_num count how many are filled.
     /// </summary>
-    class Calibration
+    partial class Calibration
     {
         public double[] ph_v=new double[3];
         public double[] ph_mv = new double[3];
