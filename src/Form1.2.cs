@@ -862,6 +862,7 @@ namespace EC_CALI
             if (sh1.fvalue[13] > 0.1)
             {
                 MessageBox.Show("请切换至温补模式，才能计算常数");
+                timer1.Enabled = true;
                 return;
             }
             float std = 0;
@@ -878,6 +879,7 @@ namespace EC_CALI
             if ((std < 1) || (std > 200000))
             {
                 MessageBox.Show("标准液不正常！");
+                timer1.Enabled = true;
                 return;
             }
             if (EC_UINT_flag == 0) {
@@ -908,9 +910,8 @@ namespace EC_CALI
 
                     mod1.write_16_float_modbus(serialPort1, slave_adress, 10, send6, 1);
                 }
-
-                timer1.Enabled = true;
             }
+            timer1.Enabled = true;
         }
 
         private void label86_DoubleClick(object sender, EventArgs e)
@@ -1026,6 +1027,7 @@ namespace EC_CALI
             if (sh1.fvalue[13] > 0.1)
             {
                 MessageBox.Show("请切换至温补模式，才能计算常数");
+                timer1.Enabled = true;
                 return;
             }
             float std = 0;
@@ -1058,9 +1060,8 @@ namespace EC_CALI
 
                     mod1.write_16_float_modbus(serialPort1, slave_adress, 10, send6, 1);
                 }
-
-                timer1.Enabled = true;
             }
+            timer1.Enabled = true;
         }
 
         private void label77_DoubleClick(object sender, EventArgs e)

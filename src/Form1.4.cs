@@ -478,7 +478,7 @@ namespace EC_CALI
                     }
                     if ((k3 > 0.1) || (k3 < 0) || (b3 < -10) || (b3 > 10))
                     {
-                        label215.Text = "K2,B3值异常！";
+                        label215.Text = "K3,B3值异常！";
                         goto exit1;
                     }
                     label135.Text = k1.ToString("F7");
@@ -542,12 +542,13 @@ namespace EC_CALI
                     break;
             }
             return;
-        // Failure in computation or checking. Unlike exit2, this path does not re-enable timer1.
+        // Failure in computation or checking.
         exit1:
             cali_step = 0;
             timer5.Enabled = false;
             button47.Enabled = true;
             label217.Text = "校准不成功！";
+            timer1.Enabled = true;
             return;
         exit2:
             cali_step = 0;
