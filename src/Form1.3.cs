@@ -351,9 +351,9 @@ namespace EC_CALI
                     break;
             }
             double O2;
-            // The closed-form fallback covers temperatures below 0 (i = 0) and from 41 up (the
-            // loop runs out). For example, T = 20 would give 468 / 51.6 ≈ 9.07.
-            if (i == 0 || i > 41)
+            // The closed-form fallback covers temperatures below 0 (i = 0) and from 40 up, past
+            // the table's last entry (index 40). For example, T = 20 would give 468 / 51.6 ≈ 9.07.
+            if (i == 0 || i > 40)
             {
                 O2 = 468.0f / (sh1.fvalue[2] + 31.6f);
             }
@@ -398,7 +398,7 @@ namespace EC_CALI
                     break;
             }
             double O2;
-            if (i == 0 || i > 41)
+            if (i == 0 || i > 40)
             {
                 O2 = 468.0f / (sh1.fvalue[2] + 31.6f);
             }

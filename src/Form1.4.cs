@@ -48,9 +48,9 @@ namespace EC_CALI
                 while (num <= 41);
 
                 double r;
-                // num is 0 only for negative input, and above 41 only for input of 41 or more.
-                // Those fall back to the closed formula, so O2_air is read only at indices 0..41.
-                if ((num == 0) || (num > 41))
+                // num is 0 only for negative input, and above 40 only for input of 40 or more.
+                // Those fall back to the closed formula, so O2_air is read only at indices 0..40.
+                if ((num == 0) || (num > 40))
                 {
                     r = 468f / (sh1.fvalue[2] + 31.6f);
                 }
@@ -105,7 +105,7 @@ namespace EC_CALI
                 while (num <= 41);
 
                 double r;
-                if ((num == 0) || (num > 41))
+                if ((num == 0) || (num > 40))
                 {
                     r = 468f / (sh1.fvalue[2] + 31.6f);
                 }
@@ -235,7 +235,7 @@ namespace EC_CALI
                         }
                         while (num <= 41);
                         double r;
-                        if ((num == 0) || (num > 41))
+                        if ((num == 0) || (num > 40))
                         {
                             r = 468f / (sh1.fvalue[2] + 31.6f);
                         }
@@ -280,7 +280,7 @@ namespace EC_CALI
                         }
                         while (num <= 41);
                         double r;
-                        if ((num == 0) || (num > 41))
+                        if ((num == 0) || (num > 40))
                         {
                             r = 468f / (sh1.fvalue[2] + 31.6f);
                         }
@@ -326,7 +326,7 @@ namespace EC_CALI
                         }
                         while (num <= 41);
                         double r;
-                        if ((num == 0) || (num > 41))
+                        if ((num == 0) || (num > 40))
                         {
                             r = 468f / (sh1.fvalue[2] + 31.6f);
                         }
@@ -371,7 +371,7 @@ namespace EC_CALI
                         }
                         while (num <= 41);
                         double r;
-                        if ((num == 0) || (num > 41))
+                        if ((num == 0) || (num > 40))
                         {
                             r = 468f / (sh1.fvalue[2] + 31.6f);
                         }
