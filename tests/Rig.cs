@@ -122,6 +122,19 @@ sealed class Rig : IDisposable
             Reply(Frame(new byte[] { Address, 3, (byte)(Bank.Length * 4) }.Concat(Bank.SelectMany(Words)).ToArray()));
     }
 
+    /// <summary>Two polls, so that the window shows what the bank holds now.</summary>
+    public void Read()
+    {
+        Poll();
+        Poll();
+    }
+
+    /// <summary>Answers a write as the sensor does: a 06 echoed, a 16 with its first six bytes.</summary>
+    public void Ack(byte[] write)
+    {
+        Reply(write[1] == 6 ? write : Frame(write.Take(6).ToArray()));
+    }
+
     /// <summary>Sends bytes to the window as the sensor, and lets DataReceived and timer2 take them.</summary>
     public void Reply(byte[] bytes)
     {
@@ -177,6 +190,24 @@ sealed class Rig : IDisposable
 
     /// <summary>The next write that reached the sensor, as hex; null if none came.</summary>
     public string Write() { return Hex(Next(false)); }
+
+    /// <summary>A 06 write as it should reach the sensor at address 1.</summary>
+    public static string W06(int reg, int value)
+    {
+        return Hex(Frame(new byte[] { 1, 6, (byte)(reg >> 8), (byte)reg, (byte)(value >> 8), (byte)value }));
+    }
+
+    /// <summary>A 16 write of floats in byte order 0 (high word first) or 1, to address 1.</summary>
+    public static string W16(int reg, int order, params float[] values)
+    {
+        IEnumerable<byte> data = values.SelectMany(v =>
+        {
+            byte[] b = BitConverter.GetBytes(v);
+            return order == 0 ? new byte[] { b[3], b[2], b[1], b[0] } : new byte[] { b[1], b[0], b[3], b[2] };
+        });
+        int n = values.Length;
+        return Hex(Frame(new byte[] { 1, 0x10, (byte)(reg >> 8), (byte)reg, 0, (byte)(2 * n), (byte)(4 * n) }.Concat(data).ToArray()));
+    }
 
     public static string Hex(byte[] b) { return b == null ? null : BitConverter.ToString(b).Replace("-", " "); }
 
