@@ -200,6 +200,12 @@ public class JobTests
             rig.Connect(702);
             rig.Bank[1] = 50f;
             rig.Bank[5] = 1f;
+            rig.Bank[13] = 1f;
+            rig.Read();
+            rig.Click("button16");
+            Assert.Equal("请切换至温补模式，才能计算常数", rig.Shown[0]);
+            Assert.True(rig.Polling);
+            rig.Bank[13] = 0f;
             rig.Read();
             rig.Answer(Rig.Type("53"));
             rig.Call("label77_DoubleClick");
