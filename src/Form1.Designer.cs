@@ -878,7 +878,7 @@ namespace EC_CALI
             this.button32.Click += new System.EventHandler(this.button32_Click);
             this.label179.Location = new System.Drawing.Point(124, 132);
             this.label179.AutoSize = true;
-            this.label179.Text = "仅在自动补偿时可用";
+            this.label179.Text = "温度修正由温度校准写入";
             this.groupBox3.Controls.Add(this.label90);
             this.groupBox3.Controls.Add(this.label91);
             this.groupBox3.Controls.Add(this.label89);
@@ -901,7 +901,7 @@ namespace EC_CALI
             this.label89.Text = "标准液：";
             this.label86.Location = new System.Drawing.Point(80, 50);
             this.label86.AutoSize = true;
-            this.label86.Text = "1413";
+            this.label86.Text = "-----";
             this.label86.DoubleClick += new System.EventHandler(this.label86_DoubleClick);
             this.button5.Location = new System.Drawing.Point(10, 76);
             this.button5.Size = new System.Drawing.Size(115, 28);
@@ -1002,7 +1002,7 @@ namespace EC_CALI
             this.groupBox15.Controls.Add(this.button43);
             this.groupBox15.Location = new System.Drawing.Point(398, 160);
             this.groupBox15.Size = new System.Drawing.Size(380, 135);
-            this.groupBox15.Text = "两点校准";
+            this.groupBox15.Text = "两点校准（新版）";
             this.label192.Location = new System.Drawing.Point(60, 20);
             this.label192.AutoSize = true;
             this.label192.Text = "测量值";
@@ -1409,7 +1409,7 @@ namespace EC_CALI
             this.button29.Click += new System.EventHandler(this.button29_Click);
             this.label153.Location = new System.Drawing.Point(120, 222);
             this.label153.AutoSize = true;
-            this.label153.Text = "mg/l";
+            this.label153.Text = "O2 单位 mg/l";
             this.label154.Location = new System.Drawing.Point(450, 114);
             this.label154.AutoSize = true;
             this.label154.Text = "N2";

@@ -150,9 +150,11 @@ public class JobTests
             rig.Bank[0] = 1.3f;
             rig.Bank[5] = 1f;
             rig.Read();
+            rig.Answer(Rig.Type("1413"));
+            rig.Call("label86_DoubleClick");
             rig.Answer(Rig.Ok);
             rig.Click("button5");
-            Assert.Equal("常数： " + (1413f / (1.3f * 1000 / 1f)).ToString("F4"), rig.Shown[0]);
+            Assert.Equal("常数： " + (1413f / (1.3f * 1000 / 1f)).ToString("F4"), rig.Shown[1]);
             Assert.Equal(Rig.W16(10, 1, 1413f / (1.3f * 1000 / 1f)), rig.Write());
             Assert.True(rig.Polling);
             rig.Answer(Rig.Type("0.98"));

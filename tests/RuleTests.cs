@@ -218,6 +218,8 @@ public class RuleTests
             Assert.True(rig.Polling);
             rig.Bank[13] = 0f;
             rig.Read();
+            rig.Answer(Rig.Type("1413"));
+            rig.Call("label86_DoubleClick");
             rig.Answer(Rig.Ok);
             rig.Click("button5");
             Assert.Equal(Rig.W16(10, 1, 1413f / (1413f / 10f)), rig.Write());
