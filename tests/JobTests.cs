@@ -266,18 +266,7 @@ public class JobTests
         using (Rig rig = new Rig())
         {
             rig.Connect(901);
-            rig.Bank[1] = 1;
-            rig.Bank[2] = 25;
-            rig.Bank[6] = 101.325f;
-            rig.Bank[20] = 2;
-            rig.Click("button47");
-            foreach (float reading in new float[] { 5, 10, 15, 20 })
-            {
-                rig.Bank[0] = reading;
-                rig.Read();
-                rig.Set("dt0", DateTime.Now.AddMinutes(-62));
-                rig.Call("timer5_Tick");
-            }
+            rig.CaptureFourPoints(1);
             Assert.Equal("下一步", rig.Text("label215"));
             rig.Call("timer5_Tick");
             Assert.False(rig.Polling);

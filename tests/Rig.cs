@@ -135,6 +135,26 @@ sealed class Rig : IDisposable
         Reply(write[1] == 6 ? write : Frame(write.Take(6).ToArray()));
     }
 
+    /// <summary>
+    /// Starts the DO automatic calibration and lets its four timed captures run, at readings 5,
+    /// 10, 15 and 20, phase 1 (the last one at lastPhase), 25 ℃, 101.325 kPa and τ0 = 2.
+    /// </summary>
+    public void CaptureFourPoints(float lastPhase)
+    {
+        Bank[2] = 25;
+        Bank[6] = 101.325f;
+        Bank[20] = 2;
+        Click("button47");
+        foreach (float reading in new float[] { 5, 10, 15, 20 })
+        {
+            Bank[0] = reading;
+            Bank[1] = reading == 20 ? lastPhase : 1;
+            Read();
+            Set("dt0", DateTime.Now.AddMinutes(-62));
+            Call("timer5_Tick");
+        }
+    }
+
     /// <summary>Sends bytes to the window as the sensor, and lets DataReceived and timer2 take them.</summary>
     public void Reply(byte[] bytes)
     {

@@ -242,19 +242,7 @@ public class RuleTests
         using (Rig rig = new Rig())
         {
             rig.Connect(901);
-            rig.Bank[1] = 1;
-            rig.Bank[2] = 25;
-            rig.Bank[6] = 101.325f;
-            rig.Bank[20] = 2;
-            rig.Click("button47");
-            foreach (float reading in new float[] { 5, 10, 15, 20 })
-            {
-                rig.Bank[0] = reading;
-                rig.Bank[1] = reading == 20 ? 0.2f : 1;
-                rig.Read();
-                rig.Set("dt0", DateTime.Now.AddMinutes(-62));
-                rig.Call("timer5_Tick");
-            }
+            rig.CaptureFourPoints(0.2f);
             rig.Click("button29");
             Assert.Equal("K3,B3值异常！", rig.Shown.Last());
             rig.Call("timer5_Tick");
