@@ -35,4 +35,18 @@ public class ConnectTests
             Assert.False(rig.Polling);
         }
     }
+
+    [Fact]
+    public void APollThatCannotBeSentStopsTheWindow()
+    {
+        using (Rig rig = new Rig())
+        {
+            rig.Connect(971);
+            rig.Get<SerialPort>("serialPort1").Close();
+            rig.Call("time1_interupt");
+            Assert.Equal("开始", rig.Text("button1"));
+            Assert.False(rig.Polling);
+            Assert.False(rig.Get<MenuStrip>("menuStrip1").Enabled);
+        }
+    }
 }
