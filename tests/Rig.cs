@@ -119,7 +119,17 @@ sealed class Rig : IDisposable
         Call("time1_interupt");
         byte[] frame = Next(true, 1000);
         if (frame[0] == Address)
-            Reply(Frame(new byte[] { Address, 3, (byte)(Bank.Length * 4) }.Concat(Bank.SelectMany(Words)).ToArray()));
+            Reply(Reading(Address));
+    }
+
+    /// <summary>The sensor's answer to a read of the whole bank, floats low word first.</summary>
+    public byte[] Reading(byte address)
+    {
+        return Frame(new byte[] { address, 3, (byte)(Bank.Length * 4) }.Concat(Bank.SelectMany(f =>
+        {
+            byte[] b = BitConverter.GetBytes(f);
+            return new byte[] { b[1], b[0], b[3], b[2] };
+        })).ToArray());
     }
 
     /// <summary>Two polls, so that the window shows what the bank holds now.</summary>
@@ -165,13 +175,6 @@ sealed class Rig : IDisposable
         typeof(Form1).GetMethod("serialPort1_DataReceived", Inside).Invoke(Form, new object[] { port, null });
         Call("timer2_Tick");
         Call("timer2_Tick");
-    }
-
-    /// <summary>A float as the sensor sends it: low word first.</summary>
-    static byte[] Words(float f)
-    {
-        byte[] b = BitConverter.GetBytes(f);
-        return new byte[] { b[1], b[0], b[3], b[2] };
     }
 
     /// <summary>Appends the CRC with the program's own Crc16.</summary>

@@ -39,14 +39,12 @@ public class RuleTests
             rig.Click("button1");
             rig.Call("time1_interupt");
             rig.Next(true, 1000);
-            byte[] good = Rig.Frame(new byte[] { 1, 3, 96 }.Concat(rig.Bank.SelectMany(f => { byte[] b = BitConverter.GetBytes(f); return new byte[] { b[1], b[0], b[3], b[2] }; })).ToArray());
-            byte[] badCrc = (byte[])good.Clone();
+            byte[] badCrc = rig.Reading(1);
             badCrc[badCrc.Length - 1] ^= 0xFF;
             rig.Reply(badCrc);
-            byte[] otherAddress = Rig.Frame(new byte[] { 2 }.Concat(good.Skip(1).Take(good.Length - 3)).ToArray());
-            rig.Reply(otherAddress);
+            rig.Reply(rig.Reading(2));
             Assert.Equal("", rig.Get<string>("name_sensor"));
-            rig.Reply(good);
+            rig.Reply(rig.Reading(1));
             Assert.Equal("PH", rig.Get<string>("name_sensor"));
         }
     }
