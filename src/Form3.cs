@@ -14,24 +14,35 @@ namespace EC_CALI
 
         public Form3()
         {
+            textBox1.SetBounds(12, 12, 276, 21);
+            Controls.Add(textBox1);
+            AddOkCancel(this, 44).Click += delegate { float.TryParse(textBox1.Text, out fconst); };
+        }
+
+        /// <summary>
+        /// Adds 确定 and 取消 at height y, sizes the dialog to them and gives it the fixed dialog
+        /// style; returns 确定.
+        /// </summary>
+        internal static Button AddOkCancel(Form dialog, int y)
+        {
             Button ok = new Button();
             Button cancel = new Button();
-            textBox1.SetBounds(12, 12, 276, 21);
-            ok.SetBounds(12, 44, 130, 25);
+            ok.SetBounds(12, y, 130, 25);
             ok.Text = "确定";
             ok.DialogResult = DialogResult.OK;
-            ok.Click += delegate { float.TryParse(textBox1.Text, out fconst); };
-            cancel.SetBounds(158, 44, 130, 25);
+            cancel.SetBounds(158, y, 130, 25);
             cancel.Text = "取消";
             cancel.DialogResult = DialogResult.Cancel;
-            AcceptButton = ok;
-            CancelButton = cancel;
-            ClientSize = new Size(300, 81);
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = false;
-            MinimizeBox = false;
-            StartPosition = FormStartPosition.CenterParent;
-            Controls.AddRange(new Control[] { textBox1, ok, cancel });
+            dialog.Controls.Add(ok);
+            dialog.Controls.Add(cancel);
+            dialog.AcceptButton = ok;
+            dialog.CancelButton = cancel;
+            dialog.ClientSize = new Size(300, y + 37);
+            dialog.FormBorderStyle = FormBorderStyle.FixedDialog;
+            dialog.MaximizeBox = false;
+            dialog.MinimizeBox = false;
+            dialog.StartPosition = FormStartPosition.CenterParent;
+            return ok;
         }
     }
 }

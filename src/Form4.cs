@@ -1,4 +1,3 @@
-using System.Drawing;
 using System.Windows.Forms;
 
 namespace EC_CALI
@@ -27,13 +26,8 @@ namespace EC_CALI
                 boxes[i].Text = choices[i].ToString(format);
                 Controls.Add(boxes[i]);
             }
-            Button ok = new Button();
-            Button cancel = new Button();
-            int y = 20 + 26 * choices.Length;
-            ok.SetBounds(12, y, 130, 25);
-            ok.Text = "确定";
-            ok.DialogResult = DialogResult.OK;
-            ok.Click += delegate
+            Text = title;
+            Form3.AddOkCancel(this, 20 + 26 * choices.Length).Click += delegate
             {
                 count = 0;
                 for (int i = 0; i < choices.Length; i++)
@@ -44,19 +38,6 @@ namespace EC_CALI
                         count++;
                     }
             };
-            cancel.SetBounds(158, y, 130, 25);
-            cancel.Text = "取消";
-            cancel.DialogResult = DialogResult.Cancel;
-            Controls.Add(ok);
-            Controls.Add(cancel);
-            AcceptButton = ok;
-            CancelButton = cancel;
-            Text = title;
-            ClientSize = new Size(300, y + 37);
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = false;
-            MinimizeBox = false;
-            StartPosition = FormStartPosition.CenterParent;
         }
     }
 }
