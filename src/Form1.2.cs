@@ -957,9 +957,9 @@ namespace EC_CALI
             {
                 float[] send6 = new float[1];
                 // The new offset is the entered temperature minus the current reading plus the
-                // stored offset in fvalue[8]. For example, 25.0 entered, 25.6 read and 0.2 stored
+                // stored offset in fvalue[9]. For example, 25.0 entered, 25.6 read and 0.2 stored
                 // give -0.4, which is written to register 18.
-                send6[0] = fm.fconst - sh1.fvalue[2] + sh1.fvalue[8];
+                send6[0] = fm.fconst - sh1.fvalue[2] + sh1.fvalue[9];
                 mod1.write_16_float_modbus(serialPort1, slave_adress, 18, send6, 1);
             }
             fm.Close();
