@@ -438,8 +438,8 @@ namespace EC_CALI
             this.label49.Location = new System.Drawing.Point(292, 40);
             this.label49.AutoSize = true;
             this.label49.Text = "○";
-            this.label15.Location = new System.Drawing.Point(190, 82);
-            this.label15.AutoSize = true;
+            this.label15.Location = new System.Drawing.Point(190, 76);
+            this.label15.Size = new System.Drawing.Size(185, 34);
             this.label5.Location = new System.Drawing.Point(410, 36);
             this.label5.AutoSize = true;
             this.label5.Text = "测量值：";
