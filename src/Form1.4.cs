@@ -565,6 +565,7 @@ namespace EC_CALI
         {
             label215.Text = "已启动自动校准";
             button47.Enabled = false;
+            button48.Enabled = true;
             // The clock for stage 1 starts here. The first capture happens once a1 exceeds 60.
             dt0 = System.DateTime.Now;
             cali_step = 1;

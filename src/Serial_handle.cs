@@ -48,8 +48,7 @@ namespace EC_CALI
                     fvalue[i] = BitConverter.ToSingle(b, 0);
                 }
             }
-            if (rev_buf[1] == 0x10)
-                flag_16_rev = true;
+            flag_16_rev = rev_buf[1] == 0x10;
         }
     }
 }
