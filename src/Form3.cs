@@ -4,8 +4,8 @@ using System.Windows.Forms;
 namespace EC_CALI
 {
     /// <summary>
-    /// Number entry. Callers set Text to their prompt and may prefill textBox1. After OK, fconst
-    /// holds the number typed; text that is no number gives 0, which the callers' checks refuse.
+    /// Number entry. Callers set Text to their prompt and may prefill textBox1. 确定 closes the
+    /// dialog only when the box holds a number, so after OK fconst is that number.
     /// </summary>
     public class Form3 : Form
     {
@@ -16,7 +16,9 @@ namespace EC_CALI
         {
             textBox1.SetBounds(12, 12, 276, 21);
             Controls.Add(textBox1);
-            AddOkCancel(this, 44).Click += delegate { float.TryParse(textBox1.Text, out fconst); };
+            Button ok = AddOkCancel(this, 44);
+            ok.DialogResult = DialogResult.None;
+            ok.Click += delegate { if (float.TryParse(textBox1.Text, out fconst)) DialogResult = DialogResult.OK; };
         }
 
         /// <summary>
