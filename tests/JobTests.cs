@@ -266,7 +266,11 @@ public class JobTests
         using (Rig rig = new Rig())
         {
             rig.Connect(901);
+            rig.Answer(Rig.Type("0.35"));
+            rig.Click("button49");
+            rig.Ack(rig.Next(false)); // a 16-write acknowledged before the run
             rig.CaptureFourPoints(1);
+            rig.Poll();
             Assert.Equal("下一步", rig.Text("label215"));
             rig.Call("timer5_Tick");
             Assert.False(rig.Polling);
@@ -279,6 +283,9 @@ public class JobTests
             rig.Call("timer5_Tick");
             Assert.Equal("校准成功", rig.Text("label217"));
             Assert.True(rig.Polling);
+            rig.Click("button47");
+            rig.Click("button48");
+            Assert.Equal("校准停止", rig.Text("label217"));
         }
     }
 
@@ -298,7 +305,8 @@ public class JobTests
             rig.Read();
             Assert.Equal("自动", rig.Text("label85"));
             rig.Bank[2] = 25.6f;
-            rig.Bank[8] = 0.2f;
+            rig.Bank[8] = 20;
+            rig.Bank[9] = 0.2f;
             rig.Read();
             rig.Answer(Rig.Type("25"));
             rig.Click("button15");

@@ -115,9 +115,9 @@ public class RuleTests
 
     [Theory]
     [InlineData(952, "button3", "0.2", "异常数据 0.003< x < 0.1")]
-    [InlineData(702, "button4", "abc", "异常数据 0.01< x < 0.05")]
+    [InlineData(702, "button4", "0.005", "异常数据 0.01< x < 0.05")]
     [InlineData(952, "button37", "5", "异常数据!")]
-    [InlineData(901, "button49", "", "异常数据 0.01< x < 100")]
+    [InlineData(901, "button49", "101", "异常数据 0.01< x < 100")]
     [InlineData(971, "修改传感器波特率ToolStripMenuItem", "1234", "异常数据!")]
     [InlineData(971, "设置420mA高点值ToolStripMenuItem", "-1", "异常数据-数据太小！")]
     [InlineData(971, "厂家保留3ToolStripMenuItem", "1234", "输入错误 , 多次错误可能会损坏电极！")]
@@ -133,6 +133,27 @@ public class RuleTests
             Assert.Equal(message, rig.Shown.Skip(1).FirstOrDefault());
             Assert.Null(rig.Write());
             Assert.True(rig.Polling);
+        }
+    }
+
+    [Fact]
+    public void AnEntryThatIsNoNumberKeepsTheDialogOpenAndSendsNothing()
+    {
+        using (Rig rig = new Rig())
+        {
+            rig.Connect(971);
+            bool[] open = new bool[2];
+            rig.Answer(f =>
+            {
+                Rig.Type("")(f);
+                open[0] = f.DialogResult == DialogResult.None;
+                Rig.Type("abc")(f);
+                open[1] = f.DialogResult == DialogResult.None;
+                Rig.Cancel(f);
+            });
+            rig.Click("修改传感器地址ToolStripMenuItem");
+            Assert.Equal(new[] { true, true }, open);
+            Assert.Null(rig.Write());
         }
     }
 
