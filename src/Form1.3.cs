@@ -732,8 +732,8 @@ namespace EC_CALI
         }
 
         /// <summary>
-        /// Convert.ToUInt16 rounds to the nearest whole number and throws for values outside
-        /// 0–65535.
+        /// Convert.ToUInt16 rounds to the nearest whole number; a value outside 0–65535 is refused
+        /// and nothing is sent.
         /// </summary>
         private void eC小值去除ToolStripMenuItem_Click(object sender, EventArgs e)
         {
@@ -744,8 +744,15 @@ namespace EC_CALI
 
             if (form3.ShowDialog(this) == DialogResult.OK)
             {
-                data = Convert.ToUInt16(form3.fconst);
-                mod1.write_06_int_modbus(serialPort1, slave_adress, 90, data);
+                try
+                {
+                    data = Convert.ToUInt16(form3.fconst);
+                    mod1.write_06_int_modbus(serialPort1, slave_adress, 90, data);
+                }
+                catch (OverflowException)
+                {
+                    MessageBox.Show("异常数据!");
+                }
             }
             timer1.Enabled = true;
         }
@@ -763,6 +770,7 @@ namespace EC_CALI
             if (cali_ph.ph_num == 0)
             {
                 MessageBox.Show("未选择校准点，无法确认！");
+                return;
             }
             cali_ph.ph_fact_mv[0] = sh1.fvalue[1];
             label48.ForeColor = Color.Blue;
@@ -774,6 +782,7 @@ namespace EC_CALI
             if (cali_ph.ph_num == 0)
             {
                 MessageBox.Show("未选择校准点，无法确认！");
+                return;
             }
             cali_ph.ph_fact_mv[1] = sh1.fvalue[1];
             label46.ForeColor = Color.Blue;
@@ -785,6 +794,7 @@ namespace EC_CALI
             if (cali_ph.ph_num == 0)
             {
                 MessageBox.Show("未选择校准点，无法确认！");
+                return;
             }
             cali_ph.ph_fact_mv[2] = sh1.fvalue[1];
             label45.ForeColor = Color.Blue;
@@ -867,7 +877,7 @@ namespace EC_CALI
 
             // The second point must have both the higher mV and the higher pH, so K can only come
             // out positive.
-            if (mv2 < mv1 || ph2 < ph1)
+            if (mv2 <= mv1 || ph2 < ph1)
             {
                 MessageBox.Show("数据异常！");
                 timer1.Enabled = true;

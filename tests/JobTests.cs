@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
@@ -406,6 +407,10 @@ public class JobTests
             rig.Answer(Rig.Type("6.6"));
             rig.Click("eC小值去除ToolStripMenuItem");
             Assert.Equal(Rig.W06(90, 7), rig.Write());
+            rig.Answer(Rig.Type("-5"));
+            rig.Click("eC小值去除ToolStripMenuItem");
+            Assert.Equal("异常数据!", rig.Shown.Last());
+            Assert.True(rig.Polling);
             rig.Answer(Rig.Ok);
             rig.Click("设置正浮点ToolStripMenuItem");
             Assert.Equal(Rig.W06(50, 0), rig.Write());
