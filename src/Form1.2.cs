@@ -24,7 +24,8 @@ namespace EC_CALI
                     return;
                 }
                 // New bytes are appended after those already in rev_buf, starting at rev_count.
-                sp.Read(sh1.rev_buf, sh1.rev_count, sp.BytesToRead);
+                // Only the bytes counted above are read, and rev_count takes those read.
+                count = sh1.rev_count + sp.Read(sh1.rev_buf, sh1.rev_count, count - sh1.rev_count);
             }
             catch
             {
@@ -1039,6 +1040,8 @@ namespace EC_CALI
             catch
             {
                 MessageBox.Show("标准液不正常！");
+                timer1.Enabled = true;
+                return;
             }
 
             // This variant divides fvalue[1] by fvalue[5] with no ×1000 scaling and no range check
