@@ -458,6 +458,7 @@ namespace EC_CALI
             comboBox3.Items.Add("3");
             comboBox3.Items.Add("4");
             comboBox3.Items.Add("5");
+            comboBox3.Items.Add("6");
             comboBox3.Items.Add("7");
             comboBox3.Items.Add("8");
             comboBox3.Items.Add("9");
