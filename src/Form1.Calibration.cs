@@ -412,14 +412,14 @@ namespace EC_CALI
                 // order k1, b1, k2, b2, mid.
                 if ((temp_k1 < 0.0) && (temp_k2 < 0.0))
                 {
-                    float[] status = new float[5] { 1, 1, 1, 1, 1 };
-                    status[0] = temp_k1;
-                    status[1] = temp_b1;
-                    status[2] = temp_k2;
-                    status[3] = temp_b2;
-                    status[4] = mid;
+                    float[] send6 = new float[5] { 1, 1, 1, 1, 1 };
+                    send6[0] = temp_k1;
+                    send6[1] = temp_b1;
+                    send6[2] = temp_k2;
+                    send6[3] = temp_b2;
+                    send6[4] = mid;
                     id_ph_ret_info = 1;
-                    mod1.write_16_float_modbus(serialPort1, slave_adress, 6, status, 5);
+                    mod1.write_16_float_modbus(serialPort1, slave_adress, 6, send6, 5);
                     label28.Text = "已下发校准信息！";
 
                 }
@@ -607,13 +607,13 @@ namespace EC_CALI
                 // register 6: k1, b1, k2, b2.
                 if ((temp_k1 > 0.3) && (temp_k1 < 3.0))
                 {
-                    float[] status = new float[4] { 1, 1, 1, 1 };
-                    status[0] = temp_k1;
-                    status[1] = temp_b1;
-                    status[2] = temp_k2;
-                    status[3] = temp_b2;
+                    float[] send6 = new float[4] { 1, 1, 1, 1 };
+                    send6[0] = temp_k1;
+                    send6[1] = temp_b1;
+                    send6[2] = temp_k2;
+                    send6[3] = temp_b2;
                     id_orp_ret_info = 1;
-                    mod1.write_16_float_modbus(serialPort1, slave_adress, 6, status, 4);
+                    mod1.write_16_float_modbus(serialPort1, slave_adress, 6, send6, 4);
                     label74.Text = "已下发校准信息！";
 
                 }
@@ -883,10 +883,10 @@ namespace EC_CALI
                 timer1.Enabled = true;
                 return;
             }
-            if (EC_UINT_flag == 0) {
+            if (EC_UNIT_flag == 0) {
                 // The constant is the standard divided by the reading per fvalue[5]. For example,
                 // with the flag at 0, std 1413, fvalue[0] 1.413 and fvalue[5] 1.0 give 1413 and a
-                // constant of 1.0. The ×1000 applies only when EC_UINT_flag is 0.
+                // constant of 1.0. The ×1000 applies only when EC_UNIT_flag is 0.
                 temp1 = sh1.fvalue[0] * 1000 / sh1.fvalue[5];
                 temp2 = std / temp1;
             }

@@ -201,24 +201,24 @@ namespace EC_CALI
 
         private void timer5_Tick(object sender, EventArgs e)
         {
-            ulong a, a1;
-            a = 0;
+            ulong seconds, minutes;
+            seconds = 0;
 
-            a1 = 0;
+            minutes = 0;
             DateTime time = DateTime.Now;
             TimeSpan ts = new TimeSpan(time.Ticks - dt0.Ticks);
-            // Both values truncate. a1 is whole minutes, so "a1 > 60" waits until 61 full minutes
-            // have passed and "a1 > 30" until 31.
-            a = (ulong)ts.TotalSeconds;
-            a1 = (ulong)ts.TotalMinutes;
-            label217.Text = "第" + cali_step.ToString() + "步 ," + a1.ToString() + "分钟" + (a % 60).ToString() + "秒";
+            // Both values truncate. minutes is whole minutes, so "minutes > 60" waits until 61 full
+            // minutes have passed and "minutes > 30" until 31.
+            seconds = (ulong)ts.TotalSeconds;
+            minutes = (ulong)ts.TotalMinutes;
+            label217.Text = "第" + cali_step.ToString() + "步 ," + minutes.ToString() + "分钟" + (seconds % 60).ToString() + "秒";
             switch (cali_step)
             {
                 case (1):
                     // Stage 1 captures the first point into label156/157/159. It uses the same
                     // interpolation and scaling as the estimate buttons, but with no range check
                     // on fvalue[2].
-                    if (a1 > 60)
+                    if (minutes > 60)
                     {
                         int num;
                         String s1;
@@ -261,7 +261,7 @@ namespace EC_CALI
 
                 case (2):
                     // Stage 2 captures the second point into label165/163/161.
-                    if (a1 > 30)
+                    if (minutes > 30)
                     {
                         int num;
                         String s1;
@@ -307,7 +307,7 @@ namespace EC_CALI
                 case (3):
                     // Stage 3 writes into the same labels as button46. A value entered or
                     // estimated there beforehand is overwritten here.
-                    if (a1 > 30)
+                    if (minutes > 30)
                     {
                         int num;
                         String s1;
@@ -352,7 +352,7 @@ namespace EC_CALI
 
                 case (4):
                     // Stage 4 writes into the same labels as button45.
-                    if (a1 > 30)
+                    if (minutes > 30)
                     {
                         int num;
                         String s1;
@@ -566,7 +566,7 @@ namespace EC_CALI
             label215.Text = "已启动自动校准";
             button47.Enabled = false;
             button48.Enabled = true;
-            // The clock for stage 1 starts here. The first capture happens once a1 exceeds 60.
+            // The clock for stage 1 starts here. The first capture happens once minutes exceeds 60.
             dt0 = System.DateTime.Now;
             cali_step = 1;
             label217.Text = "正在校准...";
@@ -611,10 +611,10 @@ namespace EC_CALI
             }
             else
             {
-                float[] str3 = new float[1] { 1 };
-                str3[0] = value;
+                float[] fbuffer = new float[1] { 1 };
+                fbuffer[0] = value;
                 // A single float is written to register 6.
-                mod1.write_16_float_modbus(serialPort1, slave_adress, 6, str3, 1);
+                mod1.write_16_float_modbus(serialPort1, slave_adress, 6, fbuffer, 1);
             }
             exit1:
             form.Close();

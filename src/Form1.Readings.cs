@@ -38,9 +38,9 @@ namespace EC_CALI
         private void ec_rev_handle()
         {
             // The cell constant decides the unit: button5 scales the reading by 1000 to µS/cm
-            // only while EC_UINT_flag is 0.
+            // only while EC_UNIT_flag is 0.
             label16.Text = sh1.fvalue[0].ToString("F3");
-            label6.Text = (EC_UINT_flag == 0) ? "mS/cm" : "uS/cm";
+            label6.Text = (EC_UNIT_flag == 0) ? "mS/cm" : "uS/cm";
             label34.Text = sh1.fvalue[2].ToString("F1");
             label91.Text = sh1.fvalue[5].ToString("F4");
             label44.Text = sh1.fvalue[6].ToString("F4");

@@ -62,7 +62,7 @@ namespace EC_CALI
         /// <summary>
         /// Set during EC identification: 1 when fvalue[5] is above 2.5, otherwise 0.
         /// </summary>
-        int EC_UINT_flag;
+        int EC_UNIT_flag;
         int cali_step;
 
         private DateTime dt0;
@@ -871,12 +871,12 @@ namespace EC_CALI
                         // The type code is in fvalue[14] and is truncated to int. Each range below
                         // chooses the sensor page, the unit labels and mod1.sque_float (the float
                         // byte order used for later reads).
-                        int iii = (int)sh1.fvalue[14];
+                        int type_code = (int)sh1.fvalue[14];
                         // Only 1001 is handled at or above 1000. Other codes in that range leave
                         // the sensor unidentified, and the check runs again on the next frame.
-                        if (iii >= 1000)
+                        if (type_code >= 1000)
                         {
-                            if (iii == 1001)
+                            if (type_code == 1001)
                             {
                                 name_sensor = "CO2";
                                 tabControl1.TabPages.Clear();
@@ -886,12 +886,12 @@ namespace EC_CALI
                                 label17.Text = "";
                             }
                         }
-                        else if (iii >= 970)
+                        else if (type_code >= 970)
                         {
                             // 970..974 is pH. 970 uses byte order 0 and the rest use 1.
-                            if (iii <= 974)
+                            if (type_code <= 974)
                             {
-                                if (iii == 970)
+                                if (type_code == 970)
                                     mod1.sque_float = 0;
                                 else
                                     mod1.sque_float = 1;
@@ -901,9 +901,9 @@ namespace EC_CALI
                                 label6.Text = "pH";
                                 label17.Text = "℃";
                             }
-                            else if (iii <= 979)
+                            else if (type_code <= 979)
                             {
-                                if ((iii == 975) || (iii == 977))
+                                if ((type_code == 975) || (type_code == 977))
                                     mod1.sque_float = 0;
                                 else
                                     mod1.sque_float = 1;
@@ -915,9 +915,9 @@ namespace EC_CALI
                                 label17.Text = "";
                             }
                         }
-                        else if ((iii<3 || iii==50 || iii==51)||(iii>=950 && iii<=959))
+                        else if ((type_code<3 || type_code==50 || type_code==51)||(type_code>=950 && type_code<=959))
                         {
-                           if(iii<952)
+                           if(type_code<952)
                             {
                                 mod1.sque_float = 0;
                                 if (sh1.fvalue[15] > 2019)
@@ -937,11 +937,11 @@ namespace EC_CALI
                                     groupBox15.Visible = false;
                                 }
                             }
-                            // Stored in EC_UINT_flag for the EC page handling.
+                            // Stored in EC_UNIT_flag for the EC page handling.
                             if (sh1.fvalue[5] > 2.5)
-                                EC_UINT_flag = 1;
+                                EC_UNIT_flag = 1;
                             else
-                                EC_UINT_flag = 0;
+                                EC_UNIT_flag = 0;
 
                             name_sensor = "EC";
                             tabControl1.TabPages.Clear();
@@ -960,9 +960,9 @@ namespace EC_CALI
                             // The remaining ranges are separate if-blocks but do not overlap, so
                             // at most one assigns name_sensor. A code outside all of them leaves
                             // it empty, and identification is tried again on the next good frame.
-                            if((iii >= 100) && (iii <= 105))
+                            if((type_code >= 100) && (type_code <= 105))
                             {
-                                if (iii == 100)
+                                if (type_code == 100)
                                     mod1.sque_float = 0;
                                 else
                                     mod1.sque_float = 1;
@@ -973,9 +973,9 @@ namespace EC_CALI
                                 label16.Text = "";
                                 label17.Text = "";
                             }
-                            if ((iii >= 700) && (iii <= 705))
+                            if ((type_code >= 700) && (type_code <= 705))
                             {
-                                if (iii < 702)
+                                if (type_code < 702)
                                     mod1.sque_float = 0;
                                 else
                                     mod1.sque_float = 1;
@@ -988,9 +988,9 @@ namespace EC_CALI
                             }
 
                             // CORR covers 70 and 835..839. Only 835 uses byte order 0.
-                            if ((iii == 70) || ((iii >= 835) && (iii < 840)))
+                            if ((type_code == 70) || ((type_code >= 835) && (type_code < 840)))
                             {
-                                if (iii == 835)
+                                if (type_code == 835)
                                     mod1.sque_float = 0;
                                 else
                                     mod1.sque_float = 1;
@@ -1002,9 +1002,9 @@ namespace EC_CALI
                                 label17.Text = "";
                             }
 
-                            if ((iii >= 900) && (iii <= 905))
+                            if ((type_code >= 900) && (type_code <= 905))
                             {
-                                if (iii == 900)
+                                if (type_code == 900)
                                     mod1.sque_float = 0;
                                 else
                                     mod1.sque_float = 1;
@@ -1016,7 +1016,7 @@ namespace EC_CALI
                                 label17.Text = "";
                             }
                                 // Turbidity always uses byte order 1 for 930..935.
-                                if ((iii >= 930) && (iii <= 935))
+                                if ((type_code >= 930) && (type_code <= 935))
                             {
                                 mod1.sque_float = 1;
                                 name_sensor = "TUB";
