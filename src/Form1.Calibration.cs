@@ -13,11 +13,11 @@ namespace EC_CALI
             int count;
             try
             {
-                // Bytes already buffered plus bytes waiting on the port; above 1024 both the port
-                // and the buffer are dropped, e.g. 1000 held + 40 pending = 1040 discards
-                // everything.
+                // Bytes already buffered plus bytes waiting on the port; above the 1024 of rev_buf
+                // both the port and the buffer are dropped, e.g. 1000 held + 40 pending = 1040
+                // discards everything.
                 count = sh1.rev_count + sp.BytesToRead;
-                if (count > 1024)
+                if (count > sh1.rev_buf.Length)
                 {
                     sp.DiscardInBuffer();
                     sh1.rev_count = 0;

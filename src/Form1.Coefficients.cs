@@ -35,7 +35,7 @@ namespace EC_CALI
                 else
                 {
                     float[] pb = new float[1];
-                    pb[0] = (float)H;
+                    pb[0] = H;
                     mod1.write_16_float_modbus(serialPort1, slave_adress, 12, pb, 1);
                 }
             }

@@ -25,7 +25,6 @@ namespace EC_CALI
             // Estimate the first point by hand. This is only allowed when fvalue[2] is within
             // 20..30, so the table lookup below always applies.
             int num = 0;
-            String s1;
             if (((sh1.fvalue[2] > 30) || (sh1.fvalue[2] < 20)))
             {
                 System.Windows.Forms.MessageBox.Show("不在范围内");
@@ -67,11 +66,7 @@ namespace EC_CALI
                 // Scale by fvalue[6] relative to 101.325. A reading of exactly 101.325 leaves r
                 // unchanged, and 50.6625 halves it.
                 r = ((sh1.fvalue[6]) / 101.325f) * r;
-                s1 = r.ToString("F2");
-
-
-
-                label200.Text = s1;
+                label200.Text = r.ToString("F2");
 
 
 
@@ -85,7 +80,6 @@ namespace EC_CALI
         private void button45_Click(object sender, EventArgs e)
         {
             int num = 0;
-            String s1;
             if (((sh1.fvalue[2] > 40) || (sh1.fvalue[2] < 30)))
             {
                 System.Windows.Forms.MessageBox.Show("不在范围内");
@@ -117,11 +111,7 @@ namespace EC_CALI
                     r = sh1.fvalue[2] * k + b;
                 }
                 r = ((sh1.fvalue[6]) / 101.325f) * r;
-                s1 = r.ToString("F2");
-
-
-
-                label206.Text = s1;
+                label206.Text = r.ToString("F2");
 
 
 
@@ -202,11 +192,7 @@ namespace EC_CALI
         private void timer5_Tick(object sender, EventArgs e)
         {
             ulong seconds, minutes;
-            seconds = 0;
-
-            minutes = 0;
-            DateTime time = DateTime.Now;
-            TimeSpan ts = new TimeSpan(time.Ticks - dt0.Ticks);
+            TimeSpan ts = new TimeSpan(DateTime.Now.Ticks - dt0.Ticks);
             // Both values truncate. minutes is whole minutes, so "minutes > 60" waits until 61 full
             // minutes have passed and "minutes > 30" until 31.
             seconds = (ulong)ts.TotalSeconds;
@@ -221,7 +207,6 @@ namespace EC_CALI
                     if (minutes > 60)
                     {
                         int num;
-                        String s1;
                         num = 0;
                         label156.Text = label16.Text;
                         label157.Text = label113.Text;
@@ -247,9 +232,7 @@ namespace EC_CALI
                             r = sh1.fvalue[2] * k + b;
                         }
                         r = ((sh1.fvalue[6]) / 101.325f) * r;
-                        s1 = r.ToString("F2");
-
-                        label159.Text = s1;
+                        label159.Text = r.ToString("F2");
 
 
 
@@ -264,7 +247,6 @@ namespace EC_CALI
                     if (minutes > 30)
                     {
                         int num;
-                        String s1;
                         num = 0;
 
 
@@ -292,11 +274,7 @@ namespace EC_CALI
                             r = sh1.fvalue[2] * k + b;
                         }
                         r = ((sh1.fvalue[6]) / 101.325f) * r;
-                        s1 = r.ToString("F2");
-
-
-
-                        label161.Text = s1;
+                        label161.Text = r.ToString("F2");
 
                         dt0 = System.DateTime.Now;
 
@@ -310,7 +288,6 @@ namespace EC_CALI
                     if (minutes > 30)
                     {
                         int num;
-                        String s1;
                         num = 0;
 
 
@@ -338,11 +315,7 @@ namespace EC_CALI
                             r = sh1.fvalue[2] * k + b;
                         }
                         r = ((sh1.fvalue[6]) / 101.325f) * r;
-                        s1 = r.ToString("F2");
-
-
-
-                        label200.Text = s1;
+                        label200.Text = r.ToString("F2");
 
                         dt0 = System.DateTime.Now;
 
@@ -355,7 +328,6 @@ namespace EC_CALI
                     if (minutes > 30)
                     {
                         int num;
-                        String s1;
                         num = 0;
 
 
@@ -383,11 +355,7 @@ namespace EC_CALI
                             r = sh1.fvalue[2] * k + b;
                         }
                         r = ((sh1.fvalue[6]) / 101.325f) * r;
-                        s1 = r.ToString("F2");
-
-
-
-                        label206.Text = s1;
+                        label206.Text = r.ToString("F2");
 
                         dt0 = System.DateTime.Now;
                         label215.Text = "下一步";
